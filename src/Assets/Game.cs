@@ -232,6 +232,7 @@ public class Game : MonoBehaviour
         {
             this.m_noteData = this.m_metadata.beginner;
         }
+        this.decallage = this.m_metadata.offset;
         this.number_quarts_de_mesure_per_minute = this.m_metadata.bpm;
         Debug.Log("number_quarts_de_mesure_per_minute=" + this.number_quarts_de_mesure_per_minute);
         this.duree_note_in_second = 60.0f / this.number_quarts_de_mesure_per_minute;
