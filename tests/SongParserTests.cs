@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -9,6 +10,7 @@ public class SongParserTests
     private static SongParser.Metadata ParseChart(string header)
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "test.sm");
+        File.WriteAllText(Path.ChangeExtension(path, ".ogg"), "");
         File.WriteAllText(path, header + @"
 #NOTES:
      dance-single:
@@ -39,9 +41,14 @@ public class SongParserTests
     [Fact]
     public void ParsesMetadataAndSingleChartsAndSkipsDoubles()
     {
-        var song = ParseChart("#TITLE:Test Song;\n#ARTIST:Someone;\n#OFFSET:0.25;\n#BPMS:0.000=150.000;");
+        // A comma-decimal locale still reads the chart's dotted numbers.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        var song = ParseChart("#TITLE:Test Song;\n#ARTIST:Someone;\n#MUSIC:test.ogg;\n#OFFSET:0.25;\n#BPMS:0.000=150.000;");
+        CultureInfo.CurrentCulture = culture;
 
         Assert.True(song.valid);
+        Assert.True(File.Exists(song.musicPath));
         Assert.Equal("Test Song", song.title);
         Assert.Equal("Someone", song.artist);
         Assert.Equal(150f, song.bpm);

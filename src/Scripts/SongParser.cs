@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 
 public class SongParser
@@ -89,7 +90,7 @@ public class SongParser
         //make sure the directory ends in a backslash or forward slash
         if (!directory.EndsWith(@"\") && !directory.EndsWith(@"/"))
         {
-            directory += @"\";
+            directory += Path.DirectorySeparatorChar;
         }
 
         // Step through metadata
@@ -140,7 +141,7 @@ public class SongParser
                         break;
 
                     case "OFFSET":
-                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), out song.offset))
+                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), NumberStyles.Float, CultureInfo.InvariantCulture, out song.offset))
                         {
                             Debug.Log("Error : " + currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }));
                             song.offset = 0;
@@ -148,21 +149,21 @@ public class SongParser
                         break;
 
                     case "SAMPLESTART":
-                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), out song.sampleStart))
+                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), NumberStyles.Float, CultureInfo.InvariantCulture, out song.sampleStart))
                         {
                             song.sampleStart = 0;
                         }
                         break;
 
                     case "SAMPLELENGTH":
-                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), out song.sampleLength))
+                        if (!float.TryParse(currLine.Substring(currLine.IndexOf(':')).Trim(new char[] { ':' }).Trim(new char[] { ';' }), NumberStyles.Float, CultureInfo.InvariantCulture, out song.sampleLength))
                         {
                             song.sampleLength = sampleLengthDefault;
                         }
                         break;
 
                     case "BPMS":
-                        if (!float.TryParse(currLine.Substring(currLine.IndexOf('=')).Trim(new char[] { '=' }).Trim(new char[] { ';' }), out song.bpm) || song.bpm <= 0)
+                        if (!float.TryParse(currLine.Substring(currLine.IndexOf('=')).Trim(new char[] { '=' }).Trim(new char[] { ';' }), NumberStyles.Float, CultureInfo.InvariantCulture, out song.bpm) || song.bpm <= 0)
                         {
                             song.valid = false;
                             song.bpm = 0;
