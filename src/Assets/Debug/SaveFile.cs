@@ -5,7 +5,7 @@ using System.IO;
 public class SaveFile : MonoBehaviour {
     void Awake() {
             //Load sm files
-            TextAsset[] textFiles = (TextAsset[])Resources.LoadAll<TextAsset>("");
+            TextAsset[] textFiles = Resources.LoadAll<TextAsset>("");
 
             //Write files to persistence data if not exist
             foreach (TextAsset textFile in textFiles) {
