@@ -422,10 +422,10 @@ public class Game : MonoBehaviour
                 {
                     textCombo.text = string.Empty;
                 }
-                var win1 = win.GetComponent<iTween>();
-                if (win1 != null)
+                var tween = win.GetComponent<iTween>();
+                if (tween != null)
                 {
-                    DestroyImmediate(win1);
+                    DestroyImmediate(tween);
                 }
                 win.transform.localScale = Vector3.one;
                 iTween.PunchScale(win.gameObject, Vector3.one, 0.5f);
@@ -446,10 +446,10 @@ public class Game : MonoBehaviour
                 comboTotal = 0;
                 textCombo.text = string.Empty;
                 lose.SetActive(true);
-                var win1 = lose.GetComponent<iTween>();
-                if (win1 != null)
+                var tween = lose.GetComponent<iTween>();
+                if (tween != null)
                 {
-                    DestroyImmediate(win1);
+                    DestroyImmediate(tween);
                 }
                 lose.transform.localScale = Vector3.one;
                 iTween.PunchScale(lose.gameObject, Vector3.one, 0.5f);
